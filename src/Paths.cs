@@ -1,0 +1,25 @@
+namespace SVR07Launcher;
+
+public static class Paths
+{
+    /// <summary>
+    /// Resolves from the process path so files sit next to the exe whatever the working directory;
+    /// BaseDirectory is the fallback when no process path is known.
+    /// </summary>
+    public static readonly string Root = Path.GetDirectoryName(Environment.ProcessPath) ?? AppContext.BaseDirectory;
+
+    public static string GameExe => Path.Combine(Root, "svr07.exe");
+    public static string GameExeV3 => Path.Combine(Root, "svr07_v3.exe");
+    public static string Assets => Path.Combine(Root, "assets");
+    public static string Toml => Path.Combine(Root, "svr07.toml");
+    public static string Mods => Path.Combine(Root, "mods");
+    public static string UserData => Path.Combine(Root, "userdata");
+    public static string Backups => Path.Combine(Root, "save-backups");
+    public static string Config => Path.Combine(Root, "launcher.json");
+    public static string Logs => Path.Combine(Root, "logs");
+
+    /// <summary>
+    /// Both the game exe and the imported default.xex must exist; the v3 exe is optional.
+    /// </summary>
+    public static bool IsInstalled => File.Exists(GameExe) && File.Exists(Path.Combine(Assets, "default.xex"));
+}
