@@ -3,10 +3,10 @@ namespace SVR07Launcher;
 public static class Paths
 {
     /// <summary>
-    /// Resolves from the process path so files sit next to the exe whatever the working directory;
-    /// BaseDirectory is the fallback when no process path is known.
+    /// The launcher exe's folder, so files sit next to the exe whatever the working directory
+    /// (the process path would be the runtime's own binary where one runs the exe).
     /// </summary>
-    public static readonly string Root = Path.GetDirectoryName(Environment.ProcessPath) ?? AppContext.BaseDirectory;
+    public static readonly string Root = AppContext.BaseDirectory;
 
     public static string GameExe => Path.Combine(Root, "svr07.exe");
     public static string GameExeV3 => Path.Combine(Root, "svr07_v3.exe");

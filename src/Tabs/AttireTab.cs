@@ -79,7 +79,7 @@ public class AttireTab : ILauncherTab
         list.Clear();
         // Semicolons are accepted as separators too, so "1:2=a; 3:1=b" parses like the comma form
         // Apply writes.
-        foreach (string pair in (new Toml().GetString("attire_picks") ?? "").Replace(';', ',').Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        foreach (string pair in (new Toml().GetString("attire_picks") ?? "").Replace(';', ',').Split(',').Select(p => p.Trim()).Where(p => p.Length > 0))
         {
             int eq = pair.IndexOf('=');
             // eq > 0 requires a non-empty key before '='; "=x" or a pair with no '=' yields an

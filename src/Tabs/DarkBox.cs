@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using SVR07Launcher.Dock;
 
 namespace SVR07Launcher.Tabs;
 
@@ -134,7 +135,7 @@ public static class DarkBox
             {
                 Text = spec1.Label,
                 DialogResult = spec1.Click is not null && spec1.Result == DialogResult.None ? DialogResult.None : spec1.Result,
-                Kind = btns.Count == 0 ? BtnKind.Primary : BtnKind.Ghost,
+                Kind = btns.Count == 0 ? BtnKind.Primary : BtnKind.Normal,
                 Size = new Size(w, Theme.S(36)),
                 Margin = new Padding(Theme.S(8), 0, 0, 0),
             };
@@ -220,9 +221,9 @@ internal static class Shots
     {
         Directory.CreateDirectory(dir);
         int rc = 0;
-        // starting: false is passed to MainForm, and the form is kept out of the taskbar and
-        // parked off-screen.
-        var form = new MainForm(starting: false) { StartPosition = FormStartPosition.Manual, ShowInTaskbar = false, Location = Off };
+        // The preview form keeps its first page and never takes focus; it is kept out of the
+        // taskbar and parked off-screen.
+        var form = new MainForm(startOnSettings: false, preview: true) { StartPosition = FormStartPosition.Manual, ShowInTaskbar = false, Location = Off };
         form.Shown += async (_, _) =>
         {
             // Any failure is written to "<pct>-error.txt" in the output folder and turns the exit
