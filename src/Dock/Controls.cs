@@ -169,3 +169,51 @@ public class FlatButton : Button
                 g.DrawString(caption.ToUpperInvariant(), small, cb, tx + Theme.S(1), y0 + ts.Height * .92f, sf);
     }
 }
+
+public class DarkList : ListBox
+{
+    public DarkList()
+    {
+        BackColor = Theme.Surface;
+        ForeColor = Theme.Ink;
+        BorderStyle = BorderStyle.FixedSingle;
+        IntegralHeight = false;
+        Font = Theme.Body;
+        Margin = new Padding(0, 0, 0, Theme.S(8));
+    }
+}
+
+public class DarkCombo : ComboBox
+{
+    public DarkCombo()
+    {
+        DropDownStyle = ComboBoxStyle.DropDownList;
+        FlatStyle = FlatStyle.Flat;
+        BackColor = Theme.Surface;
+        ForeColor = Theme.Ink;
+        Font = Theme.Body;
+        Margin = new Padding(0, Theme.S(6), Theme.S(8), 0);
+    }
+}
+
+/// <summary>Secondary text: muted, on whatever is behind it.</summary>
+public class DimLabel : Label
+{
+    public DimLabel()
+    {
+        ForeColor = Theme.Muted;
+        BackColor = Color.Transparent;
+        Font = Theme.Body;
+    }
+}
+
+/// <summary>Progress bar in the accent colour; its Marquee style animates.</summary>
+public class AccentBar : ProgressBar
+{
+    public AccentBar()
+    {
+        ForeColor = Theme.Accent;
+        BackColor = Theme.Surface;
+        Margin = new Padding(0, Theme.S(6), 0, Theme.S(6));
+    }
+}
