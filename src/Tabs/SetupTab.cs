@@ -28,7 +28,7 @@ public class SetupTab : ILauncherTab
         col.Controls.Add(Ui.Text("The game files come from your own disc image (.iso) of the Xbox 360 retail release.", maxw: 560));
         var row = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.LeftToRight, BackColor = Theme.Bg };
         row.Controls.Add(import = Ui.Primary(Ui.Btn("Import disc image...", (_, _) => Run(false), 170)));
-        row.Controls.Add(repair = Ui.Btn("Repair from disc image...", (_, _) => Run(true), 190));
+        row.Controls.Add(repair = Ui.Btn("Repair from disc image...", (_, _) => Run(true), 210));
         row.Controls.Add(cancel = Ui.Btn("Cancel", (_, _) => { cancel!.Enabled = false; cts?.Cancel(); }, 100));
         col.Controls.Add(row);
         bar = new AccentBar { Width = Theme.S(540), Height = Theme.S(14), Maximum = 1000 };

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Diagnostics;
 using SVR07Launcher.Dock;
 
@@ -61,10 +62,18 @@ public static class Ui
         return b;
     }
 
-    /// <summary>Creates the folder when it is missing and opens it in the file browser.</summary>
+    /// <summary>
+    /// Creates the folder when it is missing and opens it in the file browser; where none can
+    /// open it, says where it is.
+    /// </summary>
     public static void OpenFolder(string path)
     {
         Directory.CreateDirectory(path);
-        Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+        try { Process.Start(new ProcessStartInfo(path) { UseShellExecute = true }); }
+        catch (Win32Exception)
+        {
+            DarkBox.Show("No file browser could open the folder. It is here:\n" + path, "SVR07 Launcher",
+                MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
     }
 }

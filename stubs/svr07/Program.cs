@@ -1,6 +1,6 @@
 // Stand-in for the game, svr07.exe: no game runs here. It answers the launcher as the real game
 // does: its file holds the native renderer's start marker, and with --svr07_renderer=native it
-// needs the shader cache and a graphics adapter that svr07_native_adapter names, or it writes
+// needs a non-empty shader cache and a graphics adapter that svr07_native_adapter names, or it writes
 // native-error.txt and exits 4 (no cache) or 3 (no device).
 using System.Text;
 
@@ -31,8 +31,8 @@ int Fail(int code, string what)
     return code;
 }
 
-if (!File.Exists(Path.Combine(root, "shader-cache", "cache.bin")))
-    return Fail(4, "the shader cache is missing");
+if (new FileInfo(Path.Combine(root, "shader-cache", "cache.bin")) is not { Exists: true, Length: > 0 })
+    return Fail(4, "the shader cache is missing or empty");
 if (!string.IsNullOrEmpty(wanted) && Adapter.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) < 0)
     return Fail(3, $"Direct3D 12 device creation failed: no graphics card matches svr07_native_adapter \"{wanted}\"");
 Log(marker + Adapter + ")");
