@@ -122,6 +122,7 @@ public sealed class Xgd : IDisposable
     public void ExtractAll(string dir, IProgress<(string, double)> progress, CancellationToken ct, bool repair)
     {
         double total = Math.Max(1, entries.Where(e => !e.IsFolder).Sum(e => e.Size)), done = 0;
+        Directory.CreateDirectory(dir);
         foreach (var e in entries)
         {
             ct.ThrowIfCancellationRequested();
