@@ -19,7 +19,7 @@ if (!args.Contains("--svr07_renderer=native"))
 }
 string toml = Path.Combine(root, "svr07.toml");
 string? wanted = File.Exists(toml)
-    ? File.ReadLines(toml).Select(l => l.Trim()).Where(l => l.StartsWith("svr07_native_adapter") && l.Contains('='))
+    ? File.ReadLines(toml).Select(l => l.Trim()).TakeWhile(l => !l.StartsWith("[")).Where(l => l.StartsWith("svr07_native_adapter") && l.Contains('='))
         .Select(l => l.Substring(l.IndexOf('=') + 1).Trim().Trim('"')).FirstOrDefault()
     : null;
 
