@@ -105,7 +105,9 @@ public class AttireTab : ILauncherTab
     void Preview()
     {
         // Clear both first so a missing or unreadable image leaves an empty box rather than the
-        // previous look's picture.
+        // previous look's picture; the previous pictures are disposed as they are dropped.
+        front.Image?.Dispose();
+        back.Image?.Dispose();
         front.Image = back.Image = null;
         if (looks.SelectedIndex < 0) return;
         string? dir = AttireDir();

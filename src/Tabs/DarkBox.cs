@@ -141,7 +141,7 @@ public static class DarkBox
             };
             var act = spec1.Click;
             if (act is not null)
-                b.Click += (_, _) => { try { act(); } catch { } };
+                b.Click += (_, _) => { try { act(); } catch (Exception ex) { Show(ex.Message, spec1.Label, MessageBoxButtons.OK, MessageBoxIcon.Error); } };
             btns.Add(b);
         }
         // Buttons are added in reverse into the right-to-left row, so they appear left to right in
