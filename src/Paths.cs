@@ -17,6 +17,8 @@ public static class Paths
     public static string Backups => Path.Combine(Root, "save-backups");
     public static string Config => Path.Combine(Root, "launcher.json");
     public static string Logs => Path.Combine(Root, "logs");
+    /// <summary>Left behind by an import that did not finish.</summary>
+    public static string ImportUnfinished => Path.Combine(Root, "import-unfinished.txt");
 
     /// <summary>
     /// Both the game exe and the imported default.xex must exist; the v3 exe is optional.

@@ -13,7 +13,7 @@ public static class Setup
         if (x.Sha1(e) != "5745805d807f672c7b1cb89767d7c884ecf76f53")
             throw new InvalidDataException("Wrong game version. The recomp is built for the retail release of SmackDown vs. Raw 2007; this disc's default.xex is different.");
         Directory.CreateDirectory(Paths.Assets);
-        var mark = Path.Combine(Paths.Root, "import-unfinished.txt");
+        var mark = Paths.ImportUnfinished;
         // Written before copying and removed only after default.xex is confirmed, so an
         // interrupted or cancelled import leaves this marker behind.
         File.WriteAllText(mark, "ISO import not finished");

@@ -16,8 +16,6 @@ public class SetupTab : ILauncherTab
     public string Title => "Setup";
     public Control View => root;
 
-    private static string Unfinished => Path.Combine(Paths.Root, "import-unfinished.txt");
-
     public SetupTab()
     {
         root = new Panel { Dock = DockStyle.Fill, BackColor = Theme.Bg };
@@ -42,7 +40,7 @@ public class SetupTab : ILauncherTab
     public void OnShown()
     {
         state.Text = (Paths.IsInstalled ? $"Installed in {Paths.Assets}." : "The game files are not imported yet.")
-            + (File.Exists(Unfinished) ? " An import was not finished: import again to resume it." : "");
+            + (File.Exists(Paths.ImportUnfinished) ? " An import was not finished: import again to resume it." : "");
     }
 
     private void Busy(bool busy)
