@@ -128,20 +128,20 @@ public static class DarkBox
             BackColor = Theme.Side,
         };
         var btns = new List<FlatButton>();
-        foreach (var spec1 in spec)
+        foreach (var buttonSpec in spec)
         {
-            int w = Math.Max(Theme.S(96), TextRenderer.MeasureText(spec1.Label, Theme.Semi).Width + Theme.S(28));
+            int w = Math.Max(Theme.S(96), TextRenderer.MeasureText(buttonSpec.Label, Theme.Semi).Width + Theme.S(28));
             var b = new FlatButton
             {
-                Text = spec1.Label,
-                DialogResult = spec1.Click is not null && spec1.Result == DialogResult.None ? DialogResult.None : spec1.Result,
+                Text = buttonSpec.Label,
+                DialogResult = buttonSpec.Click is not null && buttonSpec.Result == DialogResult.None ? DialogResult.None : buttonSpec.Result,
                 Kind = btns.Count == 0 ? BtnKind.Primary : BtnKind.Normal,
                 Size = new Size(w, Theme.S(36)),
                 Margin = new Padding(Theme.S(8), 0, 0, 0),
             };
-            var act = spec1.Click;
+            var act = buttonSpec.Click;
             if (act is not null)
-                b.Click += (_, _) => { try { act(); } catch (Exception ex) { Show(ex.Message, spec1.Label, MessageBoxButtons.OK, MessageBoxIcon.Error); } };
+                b.Click += (_, _) => { try { act(); } catch (Exception ex) { Show(ex.Message, buttonSpec.Label, MessageBoxButtons.OK, MessageBoxIcon.Error); } };
             btns.Add(b);
         }
         // Buttons are added in reverse into the right-to-left row, so they appear left to right in
@@ -199,7 +199,7 @@ public static class DarkBox
 
 internal static class Shots
 {
-    private static int n;
+    private static int shotNumber;
     /// <summary>
     /// Windows are placed far outside any monitor so screenshots run without appearing on the
     /// user's desktop.
@@ -240,7 +240,7 @@ internal static class Shots
     {
         // Each call yields the next zero-padded sequence number, shared across all captures in
         // this process, so files sort in capture order: e.g. pct 150 gives "150-01", "150-02".
-        string n() => Path.Combine(dir, $"{pct}-{++Shots.n:00}");
+        string next() => Path.Combine(dir, $"{pct}-{++shotNumber:00}");
         var nav = form.Nav;
         // The first capture goes to a temp file as a warm-up; it is never kept.
         await Settle(); await Settle();
@@ -253,21 +253,21 @@ internal static class Shots
             nav.SelectedIndex = i;
             await Settle(); await Settle();
             string slug = t.Title.ToLowerInvariant().Replace(' ', '-');
-            Capture(form, n() + $"-{slug}.png");
+            Capture(form, next() + $"-{slug}.png");
             if (Scroller(t.View) is { } sc)
             {
                 // Setting the position past the content height scrolls to the bottom; Windows
                 // Forms clamps it to the real maximum.
                 sc.AutoScrollPosition = new Point(0, sc.DisplayRectangle.Height);
                 await Settle();
-                Capture(form, n() + $"-{slug}-bottom.png");
+                Capture(form, next() + $"-{slug}-bottom.png");
                 sc.AutoScrollPosition = Point.Empty;
             }
-            if (t is SetupTab setup) // storyboard mid-import state (PreviewBusy)
+            if (t is SetupTab setup) // the mid-import state (PreviewBusy)
             {
                 setup.PreviewBusy();
                 await Settle();
-                Capture(form, n() + "-setup-importing.png");
+                Capture(form, next() + "-setup-importing.png");
             }
         }
 
@@ -283,20 +283,20 @@ internal static class Shots
             using var dlg = DarkBox.Create(text, caption, buttons, icon);
             ShowOff(dlg);
             await Settle();
-            Capture(dlg, n() + $"-{file}.png");
+            Capture(dlg, next() + $"-{file}.png");
             dlg.Close();
         }
         // Renderer error boxes.
         foreach (var (file, text, gpu) in new[]
         {
             ("box-renderer-cache", RendererError.CacheText(new ShaderCache.Result(false, "XenosRecomp.exe, which translates the shaders, is missing or failed.", false)), "NVIDIA GeForce RTX 4060 Laptop GPU"),
-            ("box-renderer-device", RendererError.GameText(3, new Dictionary<string, string> { ["what"] = "Direct3D 12 device creation failed: no graphics card accepted a Direct3D 12 device (feature level 12_0 or newer, shader model 6)", ["gpu"] = "Intel(R) HD Graphics 4000 (vendor 0x8086, 128 MB)", ["feature_level"] = "11_0", ["log"] = @"C:\Games\SVR07\logs\svr07.log" }), "Intel(R) HD Graphics 4000"),
+            ("box-renderer-device", RendererError.GameText(NativeRenderer.DeviceFailedExitCode, new Dictionary<string, string> { ["what"] = "Direct3D 12 device creation failed: no graphics card accepted a Direct3D 12 device (feature level 12_0 or newer, shader model 6)", ["gpu"] = "Intel(R) HD Graphics 4000 (vendor 0x8086, 128 MB)", ["feature_level"] = "11_0", ["log"] = @"C:\Games\SVR07\logs\svr07.log" }), "Intel(R) HD Graphics 4000"),
         })
         {
-            using var dlg = DarkBox.Create(text, "SVR07 Launcher - the game can't start", MessageBoxIcon.Error, RendererError.Buttons(gpu, NativeRenderer.LogFile));
+            using var dlg = DarkBox.Create(text, RendererError.Caption, MessageBoxIcon.Error, RendererError.Buttons(gpu, NativeRenderer.LogFile));
             ShowOff(dlg);
             await Settle();
-            Capture(dlg, n() + $"-{file}.png");
+            Capture(dlg, next() + $"-{file}.png");
             dlg.Close();
         }
     }
