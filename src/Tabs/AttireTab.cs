@@ -70,7 +70,7 @@ public class AttireTab : ILauncherTab
         // Only subfolders holding a ch.pac count as looks; sorted by name so list indices stay
         // aligned with lookNames, which Preview and SetPick index into directly.
         lookNames = dir is not null && Directory.Exists(dir)
-            ? Directory.GetDirectories(dir).Where(x => File.Exists(Path.Combine(x, "ch.pac"))).Select(Path.GetFileName).OrderBy(n => n).Cast<string>().ToList()
+            ? Directory.GetDirectories(dir).Where(x => File.Exists(Path.Combine(x, "ch.pac"))).Select(Path.GetFileName).OrderBy(n => n).ToList()
             : new();
         looks.Items.Clear();
         foreach (var l in lookNames) looks.Items.Add(l);

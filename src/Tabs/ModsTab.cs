@@ -47,7 +47,7 @@ public class ModsTab : ILauncherTab
     {
         string active = Config.Load().ActivePack ?? "";
         names = Directory.Exists(Paths.Mods)
-            ? Directory.GetDirectories(Paths.Mods).Select(Path.GetFileName).OrderBy(n => n).Cast<string>().ToList()
+            ? Directory.GetDirectories(Paths.Mods).Select(Path.GetFileName).OrderBy(n => n).ToList()
             : new();
         packs.Items.Clear();
         foreach (var n in names) packs.Items.Add(n == active ? n + "   (active)" : n);

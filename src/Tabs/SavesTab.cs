@@ -37,7 +37,7 @@ public class SavesTab : ILauncherTab
         backups.Items.Clear();
         if (Directory.Exists(Paths.Backups))
             foreach (var d in Directory.GetDirectories(Paths.Backups).Select(Path.GetFileName).OrderByDescending(n => n))
-                backups.Items.Add(d!);
+                backups.Items.Add(d);
     }
 
     void BackUpAsked()
