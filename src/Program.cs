@@ -7,7 +7,7 @@ namespace SVR07Launcher;
 internal static class Program
 {
     [DllImport("user32.dll", EntryPoint = "GetAsyncKeyState")]
-    private static extern short GetAsyncKeyState(int vKey);
+    private static extern short GetAsyncKeyState(Keys vKey);
 
     [STAThread]
     private static void Main(string[] args)
@@ -36,8 +36,8 @@ internal static class Program
                 Environment.Exit(2);
             Environment.Exit(WaitForNative(headless: true));
         }
-        // Bit 0x8000 means the key (0x10, Shift) is held right now.
-        bool shift = (GetAsyncKeyState(0x10) & 0x8000) != 0;
+        // Bit 0x8000 means the key is held right now.
+        bool shift = (GetAsyncKeyState(Keys.ShiftKey) & 0x8000) != 0;
         // --settings, a missing install or Shift all bypass skip-launcher.
         if (!shift && !args.Contains("--settings") && Paths.IsInstalled && Config.Load().SkipLauncher)
         {
@@ -49,9 +49,9 @@ internal static class Program
             }
             // game not started: fall through to the launcher
         }
-        int ti = Array.IndexOf(args, "--tab");
+        int tabIdx = Array.IndexOf(args, "--tab");
         Application.Run(new MainForm(args.Contains("--settings"),
-            ti >= 0 && ti + 1 < args.Length ? args[ti + 1] : null));
+            tabIdx >= 0 && tabIdx + 1 < args.Length ? args[tabIdx + 1] : null));
         // Covers a game started from the Play tab after the window closes.
         WaitForNative();
     }
