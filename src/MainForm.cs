@@ -30,8 +30,7 @@ internal class MainForm : Form
         StartPosition = FormStartPosition.CenterScreen;
         MinimumSize = SizeFromClientSize(new Size(Theme.S(780), Theme.S(540)));
 
-        var play = new PlayTab();
-        tabs.AddRange(new ILauncherTab[] { play, new SettingsTab(), new ModsTab(), new AttireTab(), new SavesTab(), new SetupTab() });
+        tabs.AddRange(new ILauncherTab[] { new PlayTab(), new SettingsTab(), new ModsTab(), new AttireTab(), new SavesTab(), new SetupTab() });
 
         foreach (var t in tabs)
             nav.Add(t.Title, Glyph(t.Title), t.View, t is not PlayTab);

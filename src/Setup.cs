@@ -13,12 +13,11 @@ public static class Setup
         if (x.Sha1(e) != "5745805d807f672c7b1cb89767d7c884ecf76f53")
             throw new InvalidDataException("Wrong game version. The recomp is built for the retail release of SmackDown vs. Raw 2007; this disc's default.xex is different.");
         Directory.CreateDirectory(Paths.Assets);
-        var mark = Paths.ImportUnfinished;
         // Written before copying and removed only after default.xex is confirmed, so an
         // interrupted or cancelled import leaves this marker behind.
-        File.WriteAllText(mark, "ISO import not finished");
+        File.WriteAllText(Paths.ImportUnfinished, "ISO import not finished");
         x.ExtractAll(Paths.Assets, progress, ct, repair);
         if (!File.Exists(Path.Combine(Paths.Assets, "default.xex"))) throw new InvalidDataException("default.xex missing after copy.");
-        File.Delete(mark);
+        File.Delete(Paths.ImportUnfinished);
     }
 }
