@@ -43,10 +43,11 @@ public class PlayTab : ILauncherTab
     public void OnShown()
     {
         play.Text = NativeRenderer.Available ? "Play (native)" : "Play";
-        play.Enabled = Paths.IsInstalled;
-        state.ForeColor = Paths.IsInstalled ? Theme.Muted : Theme.AccentText;
+        bool installed = Paths.IsInstalled;
+        play.Enabled = installed;
+        state.ForeColor = installed ? Theme.Muted : Theme.AccentText;
         state.Text = !File.Exists(Paths.GameExe) ? $"The game is missing: {Paths.GameExe} was not found."
-            : !Paths.IsInstalled ? "The game files are not imported yet: import them from your disc image in the Setup page."
+            : !installed ? "The game files are not imported yet: import them from your disc image in the Setup page."
             : ShaderCache.Current ? "Ready. The shader cache is current." : "Ready. The shader cache will be built before the game starts.";
         cpu.Text = Cpu.Describe();
     }
